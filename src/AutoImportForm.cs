@@ -389,18 +389,18 @@ namespace DalleRex.Import
 			bool isOk = true;
 			try
 			{
-                // WatchLoaded is raised before any setting is saved. If a handler throws, nothing
-                // is written and the watch state is left unchanged.
-                if (WatchLoaded != null)
-                    WatchLoaded(this,
-                        new WatchLoadedEventArgs(m_objWatch, aobjItem));
-
                 ConfigFile config = new ConfigFile();
                 config.SetString("AutoImport", "format", ((DalleRex.PlugIn.FileSelectInfo)aobjItem).Format);
                 config.SetBoolean("AutoImport", "enabled", chkEnabled.Checked);
                 // The path is not saved here; btnFilename_Click saves it as soon as a folder is
                 // chosen.
                 config.SetString("AutoImport", "filter", txtFile.Text);
+
+                // WatchLoaded is raised after the settings are saved, since its handler reads the
+                // filter back from them. If a handler throws, the watch state is left unchanged.
+                if (WatchLoaded != null)
+                    WatchLoaded(this,
+                        new WatchLoadedEventArgs(m_objWatch, aobjItem));
 
                 // The watch is always stopped first, so an unchecked box leaves it stopped.
                 // ExistingFiles is only called after Started has been set to true again.

@@ -182,15 +182,16 @@ namespace DalleRex.Import.Tests
 		[Fact]
 		public void AutoImportSetUpSavesTheSettingsAndStartsTheWatch()
 		{
-			m_objConfig.SetString("AutoImport", "path", m_strFolder);
-			m_objConfig.SetString("AutoImport", "interval", "100");
+			WatchFolder("*.txt", false);
 			Start();
 			AutoImportForm frmAuto = Open<AutoImportForm>(1);
 			Assert.Equal(2, Find<ComboBox>(frmAuto, "cmbNative").Items.Count);
 			Button btnOk = Find<Button>(frmAuto, "btnOk");
+			TextBox txtFile = Find<TextBox>(frmAuto, "txtFile");
+			txtFile.Text	= "";
 			Assert.False(btnOk.Enabled);
 
-			Find<TextBox>(frmAuto, "txtFile").Text	= "*.csv";
+			txtFile.Text	= "*.csv";
 			Find<CheckBox>(frmAuto, "chkEnabled").Checked	= true;
 			Assert.True(btnOk.Enabled);
 			frmAuto.DoOperation((NativeItem) Find<ComboBox>(frmAuto, "cmbNative").SelectedItem);
@@ -198,9 +199,12 @@ namespace DalleRex.Import.Tests
 			Assert.Equal("*.csv", m_objConfig.GetString("AutoImport", "filter", null));
 			Assert.Equal("CSV", m_objConfig.GetString("AutoImport", "format", null));
 			Assert.True(m_objConfig.GetBoolean("AutoImport", "enabled", false));
+			// The watch takes the new filter at once: only the .csv file is imported.
+			string strText = Write("new.txt", "1\n");
 			Write("new.csv", "1\n");
 			WaitFor(() => Imported("new.csv"));
 			Assert.True(Imported("new.csv"));
+			Assert.True(File.Exists(strText));
 		}
 
 		[Fact]
