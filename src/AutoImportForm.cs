@@ -288,20 +288,22 @@ namespace DalleRex.Import
         {
             try
             {
-                FolderBrowserDialog ofd = new FolderBrowserDialog();
-
-                ConfigFile config = new ConfigFile();
-                // The dialog opens at the last chosen folder, falling back to its own default when
-                // none is saved.
-                ofd.SelectedPath = config.GetString("AutoImport", "path", ofd.SelectedPath);
-
-                if (ofd.ShowDialog() == DialogResult.OK)
+                using (FolderBrowserDialog ofd = new FolderBrowserDialog())
                 {
-                    string strPath = ofd.SelectedPath;
-                    txtPath.Text = strPath;
-                    // The folder is saved as soon as it is chosen, even if the form is then closed
-                    // without pressing OK.
-                    config.SetString("AutoImport", "path", ofd.SelectedPath);
+
+                    ConfigFile config = new ConfigFile();
+                    // The dialog opens at the last chosen folder, falling back to its own default when
+                    // none is saved.
+                    ofd.SelectedPath = config.GetString("AutoImport", "path", ofd.SelectedPath);
+
+                    if (ofd.ShowDialog() == DialogResult.OK)
+                    {
+                        string strPath = ofd.SelectedPath;
+                        txtPath.Text = strPath;
+                        // The folder is saved as soon as it is chosen, even if the form is then closed
+                        // without pressing OK.
+                        config.SetString("AutoImport", "path", ofd.SelectedPath);
+                    }
                 }
             }
             catch (Exception ex)

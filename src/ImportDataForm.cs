@@ -269,8 +269,9 @@ namespace DalleRex.Import
 			get
 			{
 				m_objStatusBarPanel = new DalleRex.PlugIn.PWStatusBarPanel();
-				StatusBar sb = new StatusBar();
-				((StatusBarPanel)m_objStatusBarPanel).Width = (int)sb.CreateGraphics().MeasureString("Test progress...", sb.Font).Width + 4;
+				using(StatusBar sb = new StatusBar())
+				using(Graphics g = sb.CreateGraphics())
+					((StatusBarPanel)m_objStatusBarPanel).Width = (int)g.MeasureString("Test progress...", sb.Font).Width + 4;
 				// Passed by ref so the constructor may assign the properties field.
 				m_objStatusBarProgressBar = new DalleRex.PlugIn.PWStatusBarProgressBar(m_objStatusBarPanel, ref m_objPWStatusBarProgressBarProperties);
 
