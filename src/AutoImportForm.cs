@@ -350,7 +350,7 @@ namespace DalleRex.Import
 
 				// The first item is the default, and a later item whose Format matches the saved
 				// format replaces it. With no match, the first item stays selected.
-				if(((DalleRex.PlugIn.FileSelectInfo)item).Format == strFormat)
+				if(item.Format == strFormat)
 				{
 					this.cmbNative.SelectedItem = item;
 				}
@@ -392,7 +392,7 @@ namespace DalleRex.Import
 			try
 			{
                 ConfigFile config = new ConfigFile();
-                config.SetString("AutoImport", "format", ((DalleRex.PlugIn.FileSelectInfo)aobjItem).Format);
+                config.SetString("AutoImport", "format", aobjItem.Format);
                 config.SetBoolean("AutoImport", "enabled", chkEnabled.Checked);
                 // The path is not saved here; btnFilename_Click saves it as soon as a folder is
                 // chosen.

@@ -28,7 +28,7 @@ namespace DalleRex.Import
 		private IHostBI								m_objHost	= null;
 		private AutoImportForm						m_frmAutoImport
 		{
-			get	{	return ((IPlugBI) this).Host.GetPlugInForm(this, (int) FormID.AutoImport) as AutoImportForm;	}
+			get	{	return m_objHost.GetPlugInForm(this, (int) FormID.AutoImport) as AutoImportForm;	}
 		}
 
 		private DalleRex.CommonLib.FileWatchItemPoll	mobjWatch	= new DalleRex.CommonLib.FileWatchItemPoll();
@@ -115,13 +115,12 @@ namespace DalleRex.Import
 			switch (enmFormID)
 			{
 				case FormID.AutoImport:
-					frmRetVal		= new AutoImportForm(this, mobjWatch, mlstNatives);
-					AutoImportForm	frmAuto	= frmRetVal as AutoImportForm;
+					AutoImportForm	frmAuto	= new AutoImportForm(this, mobjWatch, mlstNatives);
+					frmRetVal		= frmAuto;
 
 					// Settings the form loads are routed back through LoadWatch so the shared
 					// watch gets the same path, filter and format handling as at start-up.
-					if (frmAuto != null)
-						frmAuto.WatchLoaded	+= new WatchLoadedEventHandler(this.WatchLoaded);
+					frmAuto.WatchLoaded	+= new WatchLoadedEventHandler(this.WatchLoaded);
 					break;
 			}
 

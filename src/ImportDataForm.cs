@@ -271,7 +271,7 @@ namespace DalleRex.Import
 				m_objStatusBarPanel = new DalleRex.PlugIn.PWStatusBarPanel();
 				using(StatusBar sb = new StatusBar())
 				using(Graphics g = sb.CreateGraphics())
-					((StatusBarPanel)m_objStatusBarPanel).Width = (int)g.MeasureString("Test progress...", sb.Font).Width + 4;
+					m_objStatusBarPanel.Width = (int)g.MeasureString("Test progress...", sb.Font).Width + 4;
 				// Passed by ref so the constructor may assign the properties field.
 				m_objStatusBarProgressBar = new DalleRex.PlugIn.PWStatusBarProgressBar(m_objStatusBarPanel, ref m_objPWStatusBarProgressBarProperties);
 
@@ -302,7 +302,7 @@ namespace DalleRex.Import
 				DalleRex.PlugIn.NativeItem item = (DalleRex.PlugIn.NativeItem)this.cmbNative.SelectedItem;
 				// The dialog filter comes from the selected format's Ext, and FilterIndex is
 				// 1-based, so it selects the first entry.
-				ofd.Filter = ((DalleRex.PlugIn.FileSelectInfo)item).Ext;
+				ofd.Filter = item.Ext;
 				ofd.FilterIndex = 1;
 				ofd.InitialDirectory = m_strImportPath;
 				// RestoreDirectory puts the process's current directory back after the dialog
@@ -328,8 +328,8 @@ namespace DalleRex.Import
 								ConfigFile config = new ConfigFile();
 								m_strImportPath = strPath;
 								config.SetString("Import", "path", m_strImportPath);
-								m_strFormat = ((DalleRex.PlugIn.FileSelectInfo)(DalleRex.PlugIn.NativeItem)cmbNative.SelectedItem).Format;
-								config.SetString("Import", "format", ((DalleRex.PlugIn.FileSelectInfo)(DalleRex.PlugIn.NativeItem)cmbNative.SelectedItem).Format);
+								m_strFormat = item.Format;
+								config.SetString("Import", "format", item.Format);
 							}
 							else
 								strFiles += ", ";
@@ -458,7 +458,7 @@ namespace DalleRex.Import
 			try
 			{
 				System.Collections.ArrayList objRet;
-				DalleRex.CommonData.ImportNativeArg objArg = new DalleRex.CommonData.ImportNativeArg(((DalleRex.PlugIn.FileSelectInfo)aobjItem).Format,astrFiles);
+				DalleRex.CommonData.ImportNativeArg objArg = new DalleRex.CommonData.ImportNativeArg(aobjItem.Format,astrFiles);
 				objArg.UI = aobjUI;
 				DalleRex.PlugIn.PlugCmd command = new DalleRex.PlugIn.PlugCmd(this.m_objSourcePlugIn,
 					aobjItem.Plug.PlugID,
@@ -529,7 +529,7 @@ namespace DalleRex.Import
 				{
 					// The last item matching the saved format wins. With no match, the first item
 					// stays selected.
-					if(((DalleRex.PlugIn.FileSelectInfo)item).Format == m_strFormat)
+					if(item.Format == m_strFormat)
 					{
 						this.cmbNative.SelectedItem = item;
 					}
