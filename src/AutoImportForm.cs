@@ -298,8 +298,7 @@ namespace DalleRex.Import
 
                     if (ofd.ShowDialog() == DialogResult.OK)
                     {
-                        string strPath = ofd.SelectedPath;
-                        txtPath.Text = strPath;
+                        txtPath.Text = ofd.SelectedPath;
                         // The folder is saved as soon as it is chosen, even if the form is then closed
                         // without pressing OK.
                         config.SetString("AutoImport", "path", ofd.SelectedPath);
@@ -388,7 +387,6 @@ namespace DalleRex.Import
 
         public bool DoOperation(DalleRex.PlugIn.NativeItem aobjItem)
 		{
-			bool isOk = true;
 			try
 			{
                 ConfigFile config = new ConfigFile();
@@ -420,7 +418,7 @@ namespace DalleRex.Import
 				throw new AutoImportException(resourceManager.GetString("DoOperationError"),ex);
 			}
 			// This method either returns true or throws.
-			return isOk;
+			return true;
 		}
 
 		

@@ -73,9 +73,7 @@ namespace DalleRex.Import
 
 		bool IPlugBI.Support(string a_strAction)
 		{
-			bool	blnRetVal	= false;
-
-			return blnRetVal;
+			return false;
 		}
 
 		void IPlugBI.Init()
@@ -110,9 +108,8 @@ namespace DalleRex.Import
 		IPlugInForm	IPlugBI.CreateForm(int iPlugInFormID, object objData)
 		{
 			IPlugInForm	frmRetVal	= null;
-			FormID		enmFormID	= (FormID) iPlugInFormID;
 
-			switch (enmFormID)
+			switch ((FormID) iPlugInFormID)
 			{
 				case FormID.AutoImport:
 					AutoImportForm	frmAuto	= new AutoImportForm(this, mobjWatch, mlstNatives);
@@ -132,9 +129,7 @@ namespace DalleRex.Import
 		/// </summary>
 		bool IPlugBI.Exec(DalleRex.PlugIn.PlugCmd a_objPlugCommand)
 		{
-			bool	blnRetVal	= false;
-
-			return blnRetVal;
+			return false;
 		}
 
 		void IPlugBI.ApplyProperties(object sender, PlugInPropertiesEventArgs e)
@@ -228,8 +223,7 @@ namespace DalleRex.Import
 				strImport									= CopyFileTo(astrFilename, "Imported.DalleRex");
 				try
 				{
-					string[]	aastrFilenames					= new string[]{astrFilename};
-					ImportNativeArg	objArg							= new ImportNativeArg(objItem.Format, aastrFilenames);
+					ImportNativeArg	objArg							= new ImportNativeArg(objItem.Format, new string[]{astrFilename});
 					objArg.UI									= new DalleRex.CommonLib.PWProgressBar();
 					PlugCmd		objPlugCommand					= new PlugCmd(this, objItem.Plug.PlugID, "ImportFile", objArg);
 					m_objHost.Execute(objPlugCommand);

@@ -93,9 +93,7 @@ namespace DalleRex.Import
 		/// </summary>
 		bool IPlugBI.Exec(PlugCmd a_objPlugCommand)
 		{
-			bool	blnRetVal	= false;
-
-			return blnRetVal;
+			return false;
 		}
 
 		/// <summary>
@@ -105,9 +103,7 @@ namespace DalleRex.Import
 		{
 			IPlugInForm	frmRetVal	= null;
 			// Unknown IDs fall through the switch, so CreateForm returns null for them.
-			FormID		enmFormID	= (FormID) iPlugInFormID;
-
-			switch (enmFormID)
+			switch ((FormID) iPlugInFormID)
 			{
 				case FormID.ImportData:
 						frmRetVal		= new ImportDataForm(this);
