@@ -288,20 +288,20 @@ namespace DalleRex.Import
         {
             try
             {
-                using (FolderBrowserDialog ofd = new FolderBrowserDialog())
+                using (FolderBrowserDialog fbd = new FolderBrowserDialog())
                 {
 
                     ConfigFile config = new ConfigFile();
                     // The dialog opens at the last chosen folder, falling back to its own default when
                     // none is saved.
-                    ofd.SelectedPath = config.GetString("AutoImport", "path", ofd.SelectedPath);
+                    fbd.SelectedPath = config.GetString("AutoImport", "path", fbd.SelectedPath);
 
-                    if (ofd.ShowDialog() == DialogResult.OK)
+                    if (fbd.ShowDialog() == DialogResult.OK)
                     {
-                        txtPath.Text = ofd.SelectedPath;
+                        txtPath.Text = fbd.SelectedPath;
                         // The folder is saved as soon as it is chosen, even if the form is then closed
                         // without pressing OK.
-                        config.SetString("AutoImport", "path", ofd.SelectedPath);
+                        config.SetString("AutoImport", "path", fbd.SelectedPath);
                     }
                 }
             }
